@@ -10,9 +10,15 @@ namespace DradaTor
     {
         public static readonly string FLD_LAST_INSTALLATIONS_VALIDATION = "dLastInstallationsValidation";
 
+        public enum StateEnum
+        {
+            Active = 1,
+            Inactive = 2
+        }
+
         public int ID;
         public string Name;
-        public int State;
+        public StateEnum State;
 
         public Computer(VNAsset asset)
         {

@@ -1,0 +1,8 @@
+namespace DradaTor
+{
+	class VNAssetType
+	{
+		public int ID;
+		public string Name;
+	}
+}
