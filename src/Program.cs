@@ -18,8 +18,9 @@ namespace DradaTor
 			VNProject oPurchProject = new VNProject(oCenApp, "Purchases&Agreements01");
 			VNProject oLicMgrProject = new VNProject(oCenApp, "LicenseManager01");
 			VNProject oInstallationsProject = new VNProject(oCenApp, "Installations01");
-			new VNProject(oCenApp, "InventoriedSoftware01");
+			new VNProject(oCenApp, "InventoriedSoftware01");	// read by the installations' queries
 
+			VNDataStore installationsDat = oInstallationsProject.DataStore(VNProject.DATSRC_CURRENT);
 			VNAssetTypeCollection assetTypes = new VNAssetTypeCollection();
 			try
 			{
@@ -46,7 +47,7 @@ namespace DradaTor
 						foreach(Computer computer in VNInstallationCollection.GetComputers_NeedStatusValidation(args.Length > 1 ? int.Parse(args[1]) : 100, oAssetProject, oInstallationsProject))
 						{
 							DateTime dtLastImport = VNInstallationCollection.GetLastImportTimestamp(computer.Name, oInstallationsProject);
-							VNInstallationCollection computerInstallations = new VNInstallationCollection(oInstallationsProject.DataStore(VNProject.DATSRC_CURRENT), false);
+							VNInstallationCollection computerInstallations = new VNInstallationCollection(installationsDat, false);
 							computerInstallations.Load_NeedStatusValidation(computer.Name);
 							foreach(Installation installation in computerInstallations)
 							{
@@ -57,10 +58,10 @@ namespace DradaTor
 						}
 						return 0;
 					case "need-asset-type":
-						new VNInstallationCollection(oInstallationsProject.DataStore(VNProject.DATSRC_CURRENT), false).Load_NeedAssetType();
+						new VNInstallationCollection(installationsDat, false).Load_NeedAssetType();
 						return 0;
 					case "unauthorized":
-						VNInstallationCollection installations = new VNInstallationCollection(oInstallationsProject.DataStore(VNProject.DATSRC_CURRENT), false, args[1]);
+						VNInstallationCollection installations = new VNInstallationCollection(installationsDat, false, args[1]);
 						installations.Load_Unauthorized();
 						Console.WriteLine(installations.Count() + " installations on " + installations.UniqueCount() + " computers");
 						return 0;

@@ -48,7 +48,6 @@ namespace ADODB
 		public void AddNew(object FieldList, object Values)
 		{
 			m_oStore.Insert(m_sTable, ((object[])FieldList).Select(f => f.ToString()), (object[])Values);
-			EOF = false;
 		}
 
 		public void Close()
