@@ -29,7 +29,7 @@ namespace DradaTor
 
         public void TimestampInstallationsValidation(VNProject assetProject)
         {
-            string sSql = "UPDATE [tblDts] SET [" + Computer.FLD_LAST_INSTALLATIONS_VALIDATION + "]='" + System.DateTime.Now + "' ";
+            string sSql = "UPDATE [tblDts] SET [" + Computer.FLD_LAST_INSTALLATIONS_VALIDATION + "]='" + System.DateTime.Now.ToString("s") + "' ";
             sSql += " WHERE [nID]=" + ID;
 
             MqEventLog.LogInformation("Computer.UpdateInstallationsValidation for :" + ID + ", with:" + sSql, MqEventLog.EventLogLevel.VNDetails2);

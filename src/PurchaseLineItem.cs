@@ -52,7 +52,7 @@ namespace DradaTor
 
             string sSql = "UPDATE [tblDts] SET [" + PurchaseLineItem.FLD_PROCESS_PENDING + "] = " + pendingStatusVal;
             if (pendingStatus == PendingStatus.NotPending)
-                sSql += " ,  [" + PurchaseLineItem.FLD_LAST_ASSETS_VALIDATION + "]='" + System.DateTime.Now + "' ";
+                sSql += " ,  [" + PurchaseLineItem.FLD_LAST_ASSETS_VALIDATION + "]='" + System.DateTime.Now.ToString("s") + "' ";
 
             sSql += " WHERE [nID]=" + ID;
 

@@ -22,7 +22,7 @@ namespace DradaTor
                 // First set record status
                 string sWhere = "[" + Constants.FLD_INV_TYPE + "]=" + Constants.INVOICE_TYPE_LINE_ITEM + 
                     " AND [" + Constants.FLD_LINE_ITEM_STATUS + "]=" + Constants.LINE_ITEM_STATUS_ACTIVE + 
-                    " AND [" + Constants.FLD_END_DATE + "]<'" + DateTime.Now + "'";
+                    " AND [" + Constants.FLD_END_DATE + "]<'" + DateTime.Now.ToString("s") + "'";
 
                 DataTable dtExpiredLI = VNProjRec.GetProjRecs("nID", oPurchProj.DataStore(32), sWhere);
 

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -140,10 +141,11 @@ namespace VNDBUtils
 			}
 		}
 
+		/// <summary>Reads a date as SQL Server does under its language us_english, whatever the client's culture</summary>
 		private static DateTime ToDate(string sValue)
 		{
 			DateTime dt;
-			DateTime.TryParse(sValue, out dt);
+			DateTime.TryParse(sValue, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt);
 			return dt;
 		}
 	}

@@ -43,12 +43,12 @@ namespace DradaTor.Temp2019
 
         public bool Exists(string fldGID)
         {
-            return _lstFldValues.Exists(x => x.GlobalID.Equals(fldGID, StringComparison.CurrentCultureIgnoreCase));
+            return _lstFldValues.Exists(x => string.Equals(x.GlobalID, fldGID, StringComparison.CurrentCultureIgnoreCase));
         }
 
         public FieldValue Find(string fldGID)
         {
-            return _lstFldValues.Find(x => x.GlobalID.Equals(fldGID, StringComparison.CurrentCultureIgnoreCase));
+            return _lstFldValues.Find(x => string.Equals(x.GlobalID, fldGID, StringComparison.CurrentCultureIgnoreCase));
         }
 
         public string ToStringIDs()

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using MqCenX20;
@@ -37,6 +38,21 @@ namespace DradaTor.Tests
 		protected static int Run(params string[] args)
 		{
 			return Program.Main(args);
+		}
+
+		/// <summary>Runs the job under a Thai regional setting (day first, Buddhist years), while the database reads dates as US English</summary>
+		protected static T InThai<T>(Func<T> job)
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+			try
+			{
+				return job();
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		protected static DataRowCollection Sql(string sProject, string sql)

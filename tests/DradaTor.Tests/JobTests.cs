@@ -14,9 +14,13 @@ namespace DradaTor.Tests
 		public void ExpireLineItems_SetsOnlyActiveExpiredLineItemsInactive()
 		{
 			Sql(Purchases, "INSERT INTO tblDts (nID, Invoice_Type, Line_Item_Status, End_Date) VALUES " +
-				"(1, 2, 1, '2020-01-31'), (2, 2, 1, '06/30/2999'), (3, 1, 1, '2020-01-31'), (4, 2, 1, NULL)");
+				"(1, 2, 1, '2020-01-31'), (2, 2, 1, '06/30/2099'), (3, 1, 1, '2020-01-31'), (4, 2, 1, NULL)");
 
-			Assert.Equal(0, Run("expire-line-items"));
+			Assert.Equal(0, InThai(() => Run("expire-line-items")));
+			Assert.Equal("2 1 1 1", Column(Purchases, "SELECT Line_Item_Status FROM tblDts ORDER BY nID"));
+
+			Sql(Purchases, "UPDATE tblDts SET Line_Item_Status = 1");
+			Assert.True(InThai(() => new VNLineItem().SetStatus(new VNProject(new CMqCenApp(), Purchases))));
 			Assert.Equal("2 1 1 1", Column(Purchases, "SELECT Line_Item_Status FROM tblDts ORDER BY nID"));
 		}
 
@@ -85,9 +89,9 @@ namespace DradaTor.Tests
 			Assert.Equal(0, Run("generate-assets", "-1", "false"));
 			Assert.Equal("7", Column(Assets, "SELECT COUNT(*) FROM tblDts"));
 
-			Assert.Equal(0, Run("generate-assets", "-1", "true"));
+			Assert.Equal(0, InThai(() => Run("generate-assets", "-1", "true")));
 			Assert.Equal("12:1 14:1 14:1 12:6", Column(Assets, "SELECT Invoice_Reference || ':' || Asset_Sub_status FROM tblDts ORDER BY nID"));
-			Assert.Equal("1 0", Column(Purchases, "SELECT dLastAssetsValidation IS NOT NULL FROM tblDts ORDER BY nID"));
+			Assert.Equal("12", Column(Purchases, "SELECT nID FROM tblDts WHERE dLastAssetsValidation BETWEEN '2020-01-01' AND '2099-01-01'"));
 		}
 
 		[Fact]
@@ -143,9 +147,9 @@ namespace DradaTor.Tests
 				"(4, 'PC2', '2020-12-10 10:00:00', 1), (5, 'PC9', '2020-12-10 10:00:00', 2)");
 			string sStatus = "SELECT IFNULL(nSubstateID, '-') FROM tblDts ORDER BY nID";
 
-			Assert.Equal(0, Run("validate-installations"));
+			Assert.Equal(0, InThai(() => Run("validate-installations")));
 			Assert.Equal("1 2 1 3 2", Column(Installations, sStatus));
-			Assert.Equal("2", Column(Assets, "SELECT COUNT(dLastInstallationsValidation) FROM tblDts"));
+			Assert.Equal("2", Column(Assets, "SELECT COUNT(*) FROM tblDts WHERE dLastInstallationsValidation BETWEEN '2020-01-01' AND '2099-01-01'"));
 
 			Sql(Installations, "UPDATE tblDts SET nSubstateID = NULL WHERE nID = 1");
 			Assert.Equal(0, Run("validate-installations"));
