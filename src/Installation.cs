@@ -449,7 +449,7 @@ namespace DradaTor
 				MqEventLog.LogInformation("Installation, Updating record ID:" + _ID + " with Info:" + sUpdateParams, MqEventLog.EventLogLevel.LogFile);
 				
 				bool bForNewRecord = false;
-				((_CMqRecordsMgr)((_CMqProject)installationsProj.MqProject).Record).Update(ref sUpdateParams, ref this._ID, ref bForNewRecord);
+				installationsProj.MqProject.Record.Update(ref sUpdateParams, ref this._ID, ref bForNewRecord);
 			}
 		}
 	}

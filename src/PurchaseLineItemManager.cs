@@ -32,7 +32,7 @@ namespace DradaTor
 						MqEventLog.LogInformation("Setting line item " + iID + " to inactive", MqEventLog.EventLogLevel.LogFile);
 						
 						bool bMakeNewRecord = false;
-						((_CMqRecordsMgr)((_CMqProject)oPurchProj.MqProject).Record).Update(ref sUpdateParams, ref iID, ref bMakeNewRecord);
+						oPurchProj.MqProject.Record.Update(ref sUpdateParams, ref iID, ref bMakeNewRecord);
 					}
 				}
 				return true;
@@ -73,16 +73,16 @@ namespace DradaTor
 							sParams += Constants.FLD_END_DATE + "=" + VNPurchase.GetNextDate(iIncreaseDatesInterval, dtEnd);
 						}
 						
-						IMqERecordsMgr eRecMgr = (IMqERecordsMgr)(object)((_CMqProject)oPurchProj.MqProject).Record;
+						IMqERecordsMgr eRecMgr = (IMqERecordsMgr)oPurchProj.MqProject.Record;
 						
-						int iInvoiceID = (int)eRecMgr.Copy(iRelID, sParams);
+						int iInvoiceID = eRecMgr.Copy(iRelID, sParams);
 						
 						if(SaveRelRecEntry(iNewPurchaseID, iInvoiceID, "tblLineItem", "nID", "nRelID", oPurchProj.DataStore(VNProject.DATSRC_CURRENT)))
 						{
 							if(sUpdateCopiedRec != "")
 							{
 								bool bForNew = false;
-								((_CMqRecordsMgr)((_CMqProject)oPurchProj.MqProject).Record).Update(ref sUpdateCopiedRec, ref iRelID, ref bForNew);
+								oPurchProj.MqProject.Record.Update(ref sUpdateCopiedRec, ref iRelID, ref bForNew);
 							}
 							
 							if(bAddToLic)
@@ -231,7 +231,7 @@ namespace DradaTor
 								{
 									if(a.Status == 2)
 									{
-										IMqRecordsMgr recMgr = (IMqRecordsMgr)(object)((_CMqProject)assetProject.MqProject).Record;
+										IMqRecordsMgr recMgr = (IMqRecordsMgr)assetProject.MqProject.Record;
 										
 										MqEventLog.LogWarning("SWDisc.LineItemManager.GenerateAssets, Deleting:" + a.ID);
 										

@@ -44,7 +44,7 @@ namespace DradaTor
 					sSetFields += ";Unit_Price=" + lineItem.UnitPrice;
 
 				bool bForNewRecord = false;
-				return ((_CMqProject)assetProject.MqProject).Record.Update(ref sSetFields, ref ID, ref bForNewRecord);
+				return assetProject.MqProject.Record.Update(ref sSetFields, ref ID, ref bForNewRecord);
 			}
 			catch(Exception ex)
 			{

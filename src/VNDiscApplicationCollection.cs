@@ -28,12 +28,12 @@ namespace DradaTor
                     {
                         VNDiscApplication oDiscApp = new VNDiscApplication();
 
-                        oDiscApp.ID = (int)MqCenUtilsTemp.IfNullL(drApplication["nID"]);
+                        oDiscApp.ID = MqCenUtilsTemp.IfNullL(drApplication["nID"]);
                         oDiscApp.UniqueID = MqCenUtilsTemp.IfNull(drApplication["tSID"]);
                         oDiscApp.Application = MqCenUtilsTemp.IfNull(drApplication["Application_Name"]);
                         oDiscApp.Vendor = MqCenUtilsTemp.IfNull(drApplication["Vendor"]);
                         oDiscApp.Version = MqCenUtilsTemp.IfNull(drApplication["Version"]);
-                        oDiscApp.AssetType = (int)MqCenUtilsTemp.IfNullL(drApplication["Asset_Type"]);
+                        oDiscApp.AssetType = MqCenUtilsTemp.IfNullL(drApplication["Asset_Type"]);
                         oDiscApp.KeyDiscAppName = MqCenUtilsTemp.IfNull(drApplication["Key_Discovery___Application_Name"]);
 
                         m_lstDiscApps.Add(oDiscApp);
@@ -42,7 +42,7 @@ namespace DradaTor
             }
             catch (Exception e)
             {
-                MqEventLog.LogError(e); ;
+                MqEventLog.LogError(e);
             }
         }
 

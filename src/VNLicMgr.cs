@@ -36,7 +36,7 @@ namespace DradaTor
         {
             try
             {
-                MqCenX20._CMqRecordsMgr oRecordMgr = ((_CMqProject)oLicMgrProject.MqProject).Record;
+                MqCenX20._CMqRecordsMgr oRecordMgr = oLicMgrProject.MqProject.Record;
 
                 string sData = "Application_name_=" + iSWAssetTypeID + 
                     ";Units=0" + 
@@ -73,7 +73,7 @@ namespace DradaTor
                             string sData = "nSubstateID=" + Constants.LM_STATUS_INACTIVE;
                             int nID = MqCenUtilsTemp.IfNullL(dr["nID"]);
                             MqEventLog.LogInformation("Setting license " + nID + " to inactive", MqEventLog.EventLogLevel.VNDetails2);
-                            _CMqRecordsMgr oRecordMgr = ((_CMqProject)oLicMgrProject.MqProject).Record;
+                            _CMqRecordsMgr oRecordMgr = oLicMgrProject.MqProject.Record;
                             bool bSendAlert = false;
                             oRecordMgr.Update(ref sData, ref nID, ref bSendAlert, false);
                         }
@@ -122,7 +122,7 @@ namespace DradaTor
                                         int nAssetID = asset.ID;
                                         bool bSendAlertToPrevUser = false;
 
-                                        _CMqRecordsMgr oRecordMgr = ((_CMqProject)oAssetProject.MqProject).Record;
+                                        _CMqRecordsMgr oRecordMgr = oAssetProject.MqProject.Record;
                                         oRecordMgr.Update(ref sData, ref nAssetID, ref bSendAlertToPrevUser, false);
                                     }
                                 }

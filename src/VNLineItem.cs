@@ -31,7 +31,7 @@ namespace DradaTor
                     foreach (DataRow drLineItem in dtExpiredLI.Rows)
                     {
                         string sStatus = Constants.FLD_LINE_ITEM_STATUS + "=" + Constants.LINE_ITEM_STATUS_INACTIVE;
-                        int iPurchaseID = (int)MqCenUtilsTemp.IfNullL(drLineItem["nID"]);
+                        int iPurchaseID = MqCenUtilsTemp.IfNullL(drLineItem["nID"]);
                         MqEventLog.LogInformation("Setting line item " + iPurchaseID + " to inactive", MqEventLog.EventLogLevel.Maximum);
 
                         bool vnRetVal = false;
@@ -62,7 +62,7 @@ namespace DradaTor
                 {
                     foreach (DataRow drDts in dsRecords.Tables[0].Rows)
                     {
-                        int iID = (int)MqCenUtilsTemp.IfNullL(drDts["nID"]);
+                        int iID = MqCenUtilsTemp.IfNullL(drDts["nID"]);
                         DateTime dDateStart = MqCenUtils.IfNullDate(drDts[Constants.FLD_START_DATE]);
                         DateTime dDateEnd = MqCenUtils.IfNullDate(drDts[Constants.FLD_END_DATE]);
 
@@ -95,7 +95,7 @@ namespace DradaTor
                                 {
                                     foreach (DataRow drLP in dsRecs.Tables[0].Rows)
                                     {
-                                        int iLPID = (int)MqCenUtilsTemp.IfNullL(drLP["nID"]);
+                                        int iLPID = MqCenUtilsTemp.IfNullL(drLP["nID"]);
                                         SaveRelRecEntry(iLPID, iNewLineItemID, "tblLMPurch", "nID", "nRelID", oPurchProj.DataStore(16385));
                                     }
                                 }
@@ -191,16 +191,16 @@ namespace DradaTor
                 {
                     foreach (DataRow drLineItem in dtLineItems.Rows)
                     {
-                        int iQuantity = (int)MqCenUtilsTemp.IfNullL(drLineItem[Constants.FLD_LINE_ITEM_QUANTITY]);
-                        int iAssetType = (int)MqCenUtilsTemp.IfNullL(drLineItem[Constants.FLD_LINE_ITEM_ASSET_TYPE]);
-                        int iDepartment = (int)MqCenUtilsTemp.IfNullL(drLineItem[Constants.FLD_LINE_ITEM_DEPARTMENT]);
-                        int iLocation = (int)MqCenUtilsTemp.IfNullL(drLineItem[Constants.FLD_LINE_ITEM_LOCATION]);
+                        int iQuantity = MqCenUtilsTemp.IfNullL(drLineItem[Constants.FLD_LINE_ITEM_QUANTITY]);
+                        int iAssetType = MqCenUtilsTemp.IfNullL(drLineItem[Constants.FLD_LINE_ITEM_ASSET_TYPE]);
+                        int iDepartment = MqCenUtilsTemp.IfNullL(drLineItem[Constants.FLD_LINE_ITEM_DEPARTMENT]);
+                        int iLocation = MqCenUtilsTemp.IfNullL(drLineItem[Constants.FLD_LINE_ITEM_LOCATION]);
                         String sInvoice = MqCenUtilsTemp.IfNull(drLineItem[Constants.FLD_LINE_ITEM_REFERENCE_ID]);
                         Decimal dUnitPrice = MqCenUtilsTemp.IfNullCurrency(drLineItem[Constants.FLD_LINE_ITEM_UNIT_PRICE]);
-                        int iSupplier = (int)MqCenUtilsTemp.IfNullL(drLineItem[Constants.FLD_PURCHASE_SUPPLIER]);
+                        int iSupplier = MqCenUtilsTemp.IfNullL(drLineItem[Constants.FLD_PURCHASE_SUPPLIER]);
                         string sPurchasedDate = MqCenUtilsTemp.IfNull(drLineItem[Constants.FLD_PURCHASE_PURCHASED_DATE]);
                         string sReceivedDate = MqCenUtilsTemp.IfNull(drLineItem[Constants.FLD_PURCHASE_RECEIVED_DATE]);
-                        int iPurchaseID = (int)MqCenUtilsTemp.IfNullL(drLineItem["nID"]);
+                        int iPurchaseID = MqCenUtilsTemp.IfNullL(drLineItem["nID"]);
 
                         if (iAssetType > 0)
                         {
