@@ -201,7 +201,7 @@ namespace DradaTor
 							VNAssetCollection assetsForLineItem = new VNAssetCollection();
 							
 							//Find how many assets we currently have as active for the same line item id:
-							string sWhereAssets = "Invoice_Reference=" + lineItem.ID + " AND ((Asset_Sub_status<>" + 6 + " AND Asset_Sub_status<>" + 7 + ") OR Asset_Sub_status IS NULL) AND tShowInSummary='-1'";
+							string sWhereAssets = "Invoice_Reference=" + lineItem.ID + " AND ((Asset_Sub_status<>6 AND Asset_Sub_status<>7) OR Asset_Sub_status IS NULL) AND tShowInSummary='-1'";
 							
 							assetsForLineItem.Load(assetProject.DataStore(VNProject.DATSRC_CURRENT), sWhereAssets);
 							

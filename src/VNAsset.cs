@@ -29,7 +29,7 @@ namespace DradaTor
 					return false;
 				}
 
-				string sSetFields = "Invoice_Reference=" + lineItem.ID + ";Asset_Sub_status=" + 2 + ";tShowInSummary=-1;Reference_ID=" + lineItem.ReferenceID;
+				string sSetFields = "Invoice_Reference=" + lineItem.ID + ";Asset_Sub_status=2;tShowInSummary=-1;Reference_ID=" + lineItem.ReferenceID;
 				if(lineItem.PurchaseDate != DateTime.MinValue)
 					sSetFields += ";Purchased_Date=" + lineItem.PurchaseDate;
 				if(lineItem.DeliveryDate != DateTime.MinValue)

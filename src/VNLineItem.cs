@@ -24,7 +24,7 @@ namespace DradaTor
                     " AND [" + Constants.FLD_LINE_ITEM_STATUS + "]=" + Constants.LINE_ITEM_STATUS_ACTIVE + 
                     " AND [" + Constants.FLD_END_DATE + "]<'" + DateTime.Now.ToString("s") + "'";
 
-                DataTable dtExpiredLI = VNProjRec.GetProjRecs("nID", oPurchProj.DataStore(32), sWhere);
+                DataTable dtExpiredLI = VNProjRec.GetProjRecs("nID", oPurchProj.DataStore(VNProject.DATSRC_CURRENT), sWhere);
 
                 if (dtExpiredLI != null)
                 {
@@ -57,7 +57,7 @@ namespace DradaTor
                 // Copy all line items
                 string sSQL = "SELECT A.[nID], [" + Constants.FLD_START_DATE + "], [" + Constants.FLD_END_DATE + "] FROM [tblDts] AS A LEFT JOIN [tblLineItem] AS B ON A.[nID]=B.[nRelID] " +
                                 "WHERE B.[nID]=" + iBasePurchaseID;
-                DataSet dsRecords = oPurchProj.DataStore(32).ExecuteQuery(sSQL);
+                DataSet dsRecords = oPurchProj.DataStore(VNProject.DATSRC_CURRENT).ExecuteQuery(sSQL);
                 if (dsRecords.Tables[0] != null)
                 {
                     foreach (DataRow drDts in dsRecords.Tables[0].Rows)
@@ -79,7 +79,7 @@ namespace DradaTor
 
                         IMqERecordsMgr oRecords = (IMqERecordsMgr)oPurchProj.MqProject.Record;
                         int iNewLineItemID = oRecords.Copy(iID, sCopyFields);
-                        if (SaveRelRecEntry(iNewPurchaseID, iNewLineItemID, "tblLineItem", "nID", "nRelID", oPurchProj.DataStore(32)))
+                        if (SaveRelRecEntry(iNewPurchaseID, iNewLineItemID, "tblLineItem", "nID", "nRelID", oPurchProj.DataStore(VNProject.DATSRC_CURRENT)))
                         {
                             if (sUpdateCopiedRec != "")
                             {
@@ -90,13 +90,13 @@ namespace DradaTor
                             if (bAddToLic)
                             {
                                 String sSQLRec = "SELECT [nID] FROM [tblLMPurch] WHERE [nRelID]=" + iID;
-                                DataSet dsRecs = oPurchProj.DataStore(16385).ExecuteQuery(sSQLRec);
+                                DataSet dsRecs = oPurchProj.DataStore(VNProject.DATSRC_SPECIFIC).ExecuteQuery(sSQLRec);
                                 if (dsRecs.Tables[0] != null)
                                 {
                                     foreach (DataRow drLP in dsRecs.Tables[0].Rows)
                                     {
                                         int iLPID = MqCenUtilsTemp.IfNullL(drLP["nID"]);
-                                        SaveRelRecEntry(iLPID, iNewLineItemID, "tblLMPurch", "nID", "nRelID", oPurchProj.DataStore(16385));
+                                        SaveRelRecEntry(iLPID, iNewLineItemID, "tblLMPurch", "nID", "nRelID", oPurchProj.DataStore(VNProject.DATSRC_SPECIFIC));
                                     }
                                 }
                             }
@@ -174,7 +174,7 @@ namespace DradaTor
                 if (iLineItemID > 0)
                     sWhere += " AND A.[nID]=" + iLineItemID;
                 if (bOnlyPendingProcessing)
-                    sWhere += " AND A.[" + Constants.FLD_LINE_ITEM_PROCESS_PENDING + "]=" + 1;
+                    sWhere += " AND A.[" + Constants.FLD_LINE_ITEM_PROCESS_PENDING + "]=" + (int)PurchaseLineItem.PendingStatus.Pending;
                 if (sDBTypes != "")
                     sWhere += " AND A.[" + Constants.FLD_LINE_ITEM_SUB_TYPE + "] IN(" + sDBTypes + ") AND A.[" + Constants.FLD_LINE_ITEM_STATUS + "]=" + Constants.LINE_ITEM_STATUS_ACTIVE;
 
@@ -185,7 +185,7 @@ namespace DradaTor
                                 Constants.FLD_PURCHASE_SUPPLIER + "],C.[" + Constants.FLD_PURCHASE_PURCHASED_DATE + "],C.[" + Constants.FLD_PURCHASE_RECEIVED_DATE + 
                                 "] FROM [tblDts] AS A LEFT JOIN [tblLineItem] AS B ON A.nID=B.nRelID LEFT JOIN [tblDts] AS C ON B.nID=C.nID " +
                                 "WHERE " + sWhere;
-                DataSet dsRecords = oAssetProject.DataStore(8194).ExecuteQuery(sSQL);
+                DataSet dsRecords = oAssetProject.DataStore(VNProject.DATSRC_ASSETS).ExecuteQuery(sSQL);
                 DataTable dtLineItems = dsRecords.Tables[0];
                 if (dtLineItems != null)
                 {
@@ -207,10 +207,10 @@ namespace DradaTor
                             // First count all assets that are not retired or disposed
                             VNAssetCollection oAssetCol = new VNAssetCollection();
                             String sWhereAssets = "Invoice_Reference=" + iPurchaseID + 
-                                " AND ((Asset_Sub_status<>" + 6 + 
-                                " AND Asset_Sub_status<>" + 7 +
+                                " AND ((Asset_Sub_status<>6" + 
+                                " AND Asset_Sub_status<>7" +
                                 ") OR Asset_Sub_status IS NULL) AND tShowInSummary='-1'";
-                            oAssetCol.Load(oAssetProject.DataStore(32), sWhereAssets);
+                            oAssetCol.Load(oAssetProject.DataStore(VNProject.DATSRC_CURRENT), sWhereAssets);
                             int iNumAssetsInStock = oAssetCol.Count();
 
                             // If number of assets in stock is less than purchased, create new assets
@@ -224,7 +224,7 @@ namespace DradaTor
                                     {
                                         // Set purchase fields for the new asset
                                         String sSetFields = "Invoice_Reference=" + iPurchaseID 
-                                            + ";Asset_Sub_status=" + 2 
+                                            + ";Asset_Sub_status=2"
                                             + ";tShowInSummary=-1"
                                             + ";Reference_ID=" + sInvoice
                                             + ";Purchased_Date=" + sPurchasedDate
@@ -267,7 +267,7 @@ namespace DradaTor
                                 if (iNumAssetsInStock - iDeletedCount > iQuantity)
                                 {
                                     VNAssetTypeCollection oAssetTypesCol = new VNAssetTypeCollection();
-                                    oAssetTypesCol.Load(oAssetProject.DataStore(32), "nID=" + iAssetType);
+                                    oAssetTypesCol.Load(oAssetProject.DataStore(VNProject.DATSRC_CURRENT), "nID=" + iAssetType);
 
                                     String sAssetType = iAssetType.ToString();
                                     if (oAssetTypesCol.Exists(iAssetType))
@@ -280,7 +280,7 @@ namespace DradaTor
                         }
 
                         sSQL = "UPDATE [tblDts] SET [" + Constants.FLD_LINE_ITEM_PROCESS_PENDING + "] = NULL WHERE [nID]=" + iPurchaseID;
-                        oAssetProject.DataStore(8194).ExecuteQuery(sSQL);
+                        oAssetProject.DataStore(VNProject.DATSRC_ASSETS).ExecuteQuery(sSQL);
                     }
                 }
 
