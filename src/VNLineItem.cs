@@ -122,26 +122,20 @@ namespace DradaTor
         {
             try
             {
-                string sWhere = "SELECT * FROM [" + sTableName +
+                string sSQL = "SELECT * FROM [" + sTableName +
                                 "] WHERE [" + sIDField1 + "]=" + iID1 +
                                 " AND [" + sIDField2 + "]=" + iID2;
 
-                Recordset rstRecordConnVol = new Recordset();
+                Recordset rstRelRec = new Recordset();
                 cenDSConnectionReturnEnum iConnectionReturn = cenDSConnectionReturnEnum.cenDSEnsureOpenConnection;
-                rstRecordConnVol.Open(sWhere, oDatastore.MQDataStore.GetConnection(ref iConnectionReturn), CursorTypeEnum.adOpenKeyset, LockTypeEnum.adLockOptimistic, (int)CommandTypeEnum.adCmdText);
+                rstRelRec.Open(sSQL, oDatastore.MQDataStore.GetConnection(ref iConnectionReturn), CursorTypeEnum.adOpenKeyset, LockTypeEnum.adLockOptimistic, (int)CommandTypeEnum.adCmdText);
 
-                if (rstRecordConnVol.EOF)
+                if (rstRelRec.EOF)
                 {
-                    object[] objFieldStringNoResult = new object[2];
-                    object[] objValSubnet = new object[2];
-                    objFieldStringNoResult[0] = sIDField1;
-                    objFieldStringNoResult[1] = sIDField2;
-                    objValSubnet[0] = iID1;
-                    objValSubnet[1] = iID2;
-                    rstRecordConnVol.AddNew(objFieldStringNoResult, objValSubnet);
+                    rstRelRec.AddNew(new object[] { sIDField1, sIDField2 }, new object[] { iID1, iID2 });
                 }
 
-                rstRecordConnVol.Close();
+                rstRelRec.Close();
 
                 return true;
             }
