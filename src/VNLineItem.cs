@@ -161,7 +161,7 @@ namespace DradaTor
 
                 // Filter on active new licenses, subscriptions and assets that auto-create assets
                 String sWhere = "";
-                String sDBTypes = Constants.LINE_ITEM_TYPE_NEW_LICENSE + "," + 
+                String sLineItemTypes = Constants.LINE_ITEM_TYPE_NEW_LICENSE + "," + 
                                     Constants.LINE_ITEM_TYPE_SUBSCRIPTION + "," +
                                     Constants.LINE_ITEM_TYPE_ASSET;
                 sWhere = "A.[" + Constants.FLD_LINE_ITEM_AUTO_CREATE_ASSETS + "]<>0";
@@ -169,8 +169,8 @@ namespace DradaTor
                     sWhere += " AND A.[nID]=" + iLineItemID;
                 if (bOnlyPendingProcessing)
                     sWhere += " AND A.[" + Constants.FLD_LINE_ITEM_PROCESS_PENDING + "]=" + (int)PurchaseLineItem.PendingStatus.Pending;
-                if (sDBTypes != "")
-                    sWhere += " AND A.[" + Constants.FLD_LINE_ITEM_SUB_TYPE + "] IN(" + sDBTypes + ") AND A.[" + Constants.FLD_LINE_ITEM_STATUS + "]=" + Constants.LINE_ITEM_STATUS_ACTIVE;
+                if (sLineItemTypes != "")
+                    sWhere += " AND A.[" + Constants.FLD_LINE_ITEM_SUB_TYPE + "] IN(" + sLineItemTypes + ") AND A.[" + Constants.FLD_LINE_ITEM_STATUS + "]=" + Constants.LINE_ITEM_STATUS_ACTIVE;
 
                 String sSQL = "SELECT A.[nID], A.[" + Constants.FLD_LINE_ITEM_ASSET_TYPE + "], A.[" +
                                 Constants.FLD_LINE_ITEM_QUANTITY + "], A.[" +
